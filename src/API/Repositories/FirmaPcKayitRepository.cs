@@ -89,8 +89,9 @@ public static class FirmaPcKayitRepository
     }
 
     /// <summary>
-    /// A match on all four ids refreshes the PC's name, version and update date and sets State
-    /// true; no match leaves the result unchanged, so registration continues.
+    /// A match on all four ids refreshes the PC's name, version and update date and sets Success
+    /// and State true, which ends the registration; no match leaves the result unchanged, so
+    /// registration continues.
     /// </summary>
     private static void PcKontrol(FirmaPcKayitResult rs, FirmaPcKayitRequest request)
     {
@@ -122,6 +123,7 @@ public static class FirmaPcKayitRepository
                     rs.Mesaj = "PC Bilgileri Mevcut";
                     rs.PcId = Helpers.SafeInt(reader["PcId"].ToString(), 0);
                     rs.PcTanim = Helpers.SafeStr(reader["PcTanim"].ToString(), "");
+                    reader.Close();
 
                     const string sqlUpdate = "UPDATE firma_pc SET " +
                                              "   PcTanim     = @PcTanim," +
@@ -129,8 +131,8 @@ public static class FirmaPcKayitRepository
                                              "          VersiyonNo  = @VersiyonNo," +
                                              "     TarihUpdate = @TarihUpdate" +
                                              "   WHERE PcId = @PcId";
-                    // This command reuses the connection opened for the reader, while that reader
-                    // is still open.
+                    // Closing the reader closed the connection (CloseConnection), so it is opened
+                    // again for the update.
                     using (var cmdUp = new MySqlCommand(sqlUpdate, conn))
                     {
                         MySqlParameters.Prm(cmdUp, "@PcId", request.PcId);
@@ -299,7 +301,7 @@ public static class FirmaPcKayitRepository
             // An existing PC is refreshed before the licence check, so an already registered
             // machine passes even when the licence is full.
             PcKontrol(rs, request);
-            if (!rs.State)
+            if (!rs.State || rs.Success)
                 return rs;
 
 

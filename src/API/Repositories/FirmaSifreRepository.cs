@@ -127,7 +127,7 @@ namespace SistemKontrol.Core.API.Repositories
                 local.ModulList = r["ModulList"]?.ToString() ?? "";
                 local.TarihKapanis = r["TarihKapanis"].ToString() ?? "";
 
-                DateTime tarihKapanis = Convert.ToDateTime("31.12.2050");
+                DateTime tarihKapanis = new DateTime(2050, 12, 31);
                 if (r["TarihKapanis"].ToString() != "")
                     tarihKapanis = Convert.ToDateTime(r["TarihKapanis"].ToString());
 
@@ -414,6 +414,8 @@ namespace SistemKontrol.Core.API.Repositories
                 ErrSonuc(result, "EksikVeri", "Eksik Veri");
                 return result;
             }
+
+            result.KorumaNo = request.KorumaNo;
 
             try
             {

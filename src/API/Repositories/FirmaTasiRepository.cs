@@ -117,9 +117,8 @@ public static class FirmaTasiRepository
                     f.Tutar        = Helpers.SafeDouble(rd["Tutar"].ToString(), 0);
                     f.EkKullanici  = Helpers.SafeInt(rd["EkKullanici"].ToString(), 1);
                     f.HizliSatis   = Helpers.SafeInt(rd["HizliSatisAktif"].ToString(), 0);
-                    // GetDateTime throws on a NULL TarihInsert, which lands in the catch and fails
-                    // the whole read.
-                    f.TarihInsert  = rd.GetDateTime("TarihInsert");
+                    // A NULL TarihInsert stays null and is written as NULL.
+                    f.TarihInsert  = rd.GetDateTimeOrNull("TarihInsert");
                 }
                 else
                 {
@@ -207,8 +206,6 @@ public static class FirmaTasiRepository
                                                 @VUpdate, @TarihInstall, @TarihInstall );";
 
                 cmd.CommandText = insertFirmaDetay;
-                // The same cmd is reused; repeating Prm for @FirmaId assumes the helper replaces
-                // or tolerates the already-bound name from the earlier insert.
                 MySqlParameters.Prm(cmd, "@FirmaId", result.YeniFirmaId);
                 MySqlParameters.Prm(cmd, "@ProgramId", eskiFirmaKart.ProgramTip);
                 MySqlParameters.Prm(cmd, "@ModulList", eskiFirmaKart.ModulList);
@@ -229,8 +226,9 @@ public static class FirmaTasiRepository
                 // main program is already 701 so the same program is not inserted twice.
                 if (eskiFirmaKart.HizliSatis == 1 && eskiFirmaKart.ProgramTip != 701)
                 {
-                    // CommandText is still insertFirmaDetay; only the parameters are rebound, so
-                    // this row copies the main row except for ProgramId.
+                    // CommandText is still insertFirmaDetay; the parameters are cleared and bound
+                    // again, so this row copies the main row except for ProgramId.
+                    cmd.Parameters.Clear();
                     MySqlParameters.Prm(cmd, "@FirmaId", result.YeniFirmaId);
                     MySqlParameters.Prm(cmd, "@ProgramId", 701);
                     MySqlParameters.Prm(cmd, "@ModulList", eskiFirmaKart.ModulList);
