@@ -81,8 +81,14 @@ public abstract class ApiTest
 
     protected static object? Scalar(string sql, object? args = null, bool eski = false) => Command(sql, args, eski, c => c.ExecuteScalar());
 
-    protected static long Count(string table, string where = "1 = 1", object? args = null, bool eski = false)
-        => Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM {table} WHERE {where}", args, eski));
+    /// <summary>Rows whose columns equal the object's properties (a null one: IS NULL).</summary>
+    protected static long Count(string table, object? where = null, bool eski = false)
+    {
+        var conditions = (where?.GetType().GetProperties() ?? [])
+            .Select(p => p.GetValue(where) is null ? $"{p.Name} IS NULL" : $"{p.Name} = @{p.Name}")
+            .Prepend("1 = 1");
+        return Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM {table} WHERE {string.Join(" AND ", conditions)}", where, eski));
+    }
 
     private static T Command<T>(string sql, object? args, bool eski, Func<MySqlCommand, T> run)
     {

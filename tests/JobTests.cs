@@ -37,8 +37,7 @@ public class JobTests(ApiFixture api) : ApiTest(api)
         var firmaId = Int(r, "firmaId");
         Assert.Equal("KASA-1", Scalar("SELECT FirmaAdi FROM firma_kart WHERE FirmaId = @firmaId", new { firmaId }));
         Assert.Equal(1, Count("firma_detay",
-            "FirmaId = @firmaId AND ProgramId = 701 AND VersiyonNo = '2.4' AND SistemAktif = 1 AND SatisDurum = 1 AND PCKullanici = 1 AND LisansAktif = 0",
-            new { firmaId }));
+            new { FirmaId = firmaId, ProgramId = 701, VersiyonNo = "2.4", SistemAktif = 1, SatisDurum = 1, PCKullanici = 1, LisansAktif = 0 }));
     }
 
     [Fact]
@@ -55,7 +54,7 @@ public class JobTests(ApiFixture api) : ApiTest(api)
 
         Assert.Equal("IslemTamam", Kod(r));
         Assert.Equal(1, Count("firma_kart",
-            "FirmaId = 1 AND FirmaAdi = 'Deniz Ltd' AND Sehir = 'İzmir' AND VergiNo = '123' AND BayiSatis = 1 AND OnayCerez = 1 AND OnayAcikRiza = 1 AND OnayKVKK = 1"));
+            new { FirmaId = 1, FirmaAdi = "Deniz Ltd", Sehir = "İzmir", VergiNo = "123", BayiSatis = 1, OnayCerez = 1, OnayAcikRiza = 1, OnayKVKK = 1 }));
     }
 
     [Fact]
@@ -73,8 +72,8 @@ public class JobTests(ApiFixture api) : ApiTest(api)
         Assert.Equal("PC-1", r.GetProperty("pcTanim").GetString());
         Assert.Equal("101", r.GetProperty("modulList").GetString());
         Assert.Equal(2, Int(r, "mesajSayi"));
-        Assert.Equal(1, Count("firma_detay", "FirmaId = 1 AND VersiyonNo = '2.5' AND SirketSayi = 3 AND ModemIp = '127.0.0.1'"));
-        Assert.Equal(1, Count("firma_log", "FirmaId = 1 AND PcId = 1 AND PcTanim = 'PC-1' AND VersiyonNo = '2.5' AND ModemIp = '127.0.0.1'"));
+        Assert.Equal(1, Count("firma_detay", new { FirmaId = 1, VersiyonNo = "2.5", SirketSayi = 3, ModemIp = "127.0.0.1" }));
+        Assert.Equal(1, Count("firma_log", new { FirmaId = 1, PcId = 1, PcTanim = "PC-1", VersiyonNo = "2.5", ModemIp = "127.0.0.1" }));
     }
 
     [Fact]
@@ -114,7 +113,8 @@ public class JobTests(ApiFixture api) : ApiTest(api)
         var r = await Post("FirmaMesajOku", new { FirmaId = 1, ProgramId = 701, MesajId = 1, MesajTipi = "firma" });
 
         Assert.Equal("IslemTamam", Kod(r));
-        Assert.Equal(1, Count("firma_mesaj", "MesajId = 1 AND Okundu = 1 AND OkumaTarih IS NOT NULL"));
+        Assert.Equal(1, Count("firma_mesaj", new { MesajId = 1, Okundu = 1 }));
+        Assert.NotNull(Scalar("SELECT OkumaTarih FROM firma_mesaj WHERE MesajId = @MesajId", new { MesajId = 1 }) as string);
     }
 
     [Fact]
@@ -124,7 +124,7 @@ public class JobTests(ApiFixture api) : ApiTest(api)
 
         Assert.Equal("IslemTamam", Kod(r));
         Assert.Equal(1, Int(r, "oneriId"));
-        Assert.Equal(1, Count("firma_oneri", "OneriId = 1 AND FirmaId = 1 AND ProgramId = '701' AND MesajIcerik = 'Rapor ekleyin' AND SatisDurum = 1"));
+        Assert.Equal(1, Count("firma_oneri", new { OneriId = 1, FirmaId = 1, ProgramId = "701", MesajIcerik = "Rapor ekleyin", SatisDurum = 1 }));
     }
 
     [Fact]
@@ -136,8 +136,7 @@ public class JobTests(ApiFixture api) : ApiTest(api)
 
         Assert.Equal("IslemTamam", Kod(r));
         Assert.Equal("PC-1", r.GetProperty("pcTanim").GetString());
-        Assert.Equal(1, Count("firma_pc", "PcId = @pcId AND FirmaId = 1 AND MainId = 'M1' AND PcTanim = 'PC-1' AND PcAktif = 1",
-                              new { pcId = Int(r, "pcId") }));
+        Assert.Equal(1, Count("firma_pc", new { PcId = Int(r, "pcId"), FirmaId = 1, MainId = "M1", PcTanim = "PC-1", PcAktif = 1 }));
     }
 
     [Fact]
@@ -166,9 +165,8 @@ public class JobTests(ApiFixture api) : ApiTest(api)
         Assert.Equal(korumaNo, r.GetProperty("korumaNo").GetString());
         // 42, the lengths, the closing day (2030-06-30 is day 47664), PC, firm and program in hex, the modules.
         Assert.Equal("420802-080847-664000-000010-000000-300000-2BD14", r.GetProperty("lisansNo").GetString());
-        Assert.Equal(1, Count("firma_sifre", "FirmaId = 3 AND PcId = 1 AND KorumaNo = @korumaNo AND LisansNo = @lisansNo",
-                              new { korumaNo, lisansNo = r.GetProperty("lisansNo").GetString() }));
-        Assert.Equal(1, Count("firma_pc", "PcId = 1 AND VersiyonNo = '2.6'"));
+        Assert.Equal(1, Count("firma_sifre", new { FirmaId = 3, PcId = 1, KorumaNo = korumaNo, LisansNo = r.GetProperty("lisansNo").GetString() }));
+        Assert.Equal(1, Count("firma_pc", new { PcId = 1, VersiyonNo = "2.6" }));
     }
 
     [Fact]
@@ -184,11 +182,10 @@ public class JobTests(ApiFixture api) : ApiTest(api)
 
         Assert.True(r.GetProperty("state").GetBoolean());
         var yeni = Int(r, "yeniFirmaId");
-        Assert.Equal(1, Count("firma_kart", "FirmaId = @yeni AND FirmaAdi = 'Eski Firma' AND YetkiliAdi = 'Veli' AND Sehir = 'Bursa'", new { yeni }));
+        Assert.Equal(1, Count("firma_kart", new { FirmaId = yeni, FirmaAdi = "Eski Firma", YetkiliAdi = "Veli", Sehir = "Bursa" }));
         Assert.Equal(1, Count("firma_detay",
-            "FirmaId = @yeni AND ProgramId = 501 AND SatisDurum = 2 AND PCKullanici = 3 AND LisansAktif = 1 AND TarihInstall = '2019-04-01 09:30:00'",
-            new { yeni }));
-        Assert.Equal(yeni, Convert.ToInt32(Scalar("SELECT YeniFirmaId FROM firmalar WHERE FirmaId = 1", eski: true)));
+            new { FirmaId = yeni, ProgramId = 501, SatisDurum = 2, PCKullanici = 3, LisansAktif = 1, TarihInstall = "2019-04-01 09:30:00" }));
+        Assert.Equal(yeni, Convert.ToInt32(Scalar("SELECT YeniFirmaId FROM firmalar WHERE FirmaId = @FirmaId", new { FirmaId = 1 }, eski: true)));
     }
 
     /// <summary>The client's protection number: three lengths, then PC, firm and program ids in hex.</summary>

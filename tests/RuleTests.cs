@@ -22,7 +22,7 @@ public class RuleTests(ApiFixture api) : ApiTest(api)
         Assert.Equal(kod, Kod(r));
         Assert.False(r.GetProperty("state").GetBoolean());
         Assert.Equal(durum == "firma yok" ? 0 : -1, Int(r, "kontrol"));
-        if (aciklama != "") Assert.Equal(aciklama, Scalar("SELECT Aciklama FROM firma_detay WHERE FirmaId = 1"));
+        if (aciklama != "") Assert.Equal(aciklama, Scalar("SELECT Aciklama FROM firma_detay WHERE FirmaId = @FirmaId", new { FirmaId = 1 }));
     }
 
     [Theory]
@@ -42,9 +42,9 @@ public class RuleTests(ApiFixture api) : ApiTest(api)
     {
         await Post("FirmaSifre", new { FirmaId = 0, ProgramId = 701, PcId = 0, VersiyonNo = "2.4", PcAdi = "YENI-PC", MainId = "M9", KorumaNo = "" });
 
-        Assert.Equal(1, Count("firma_kart", "FirmaAdi = 'YENI-PC'"));
-        Assert.Equal(1, Count("firma_detay", "ProgramId = 701 AND VersiyonNo = '2.4'"));
-        Assert.Equal(1, Count("firma_pc", "FirmaId = 1 AND ProgramId = 701 AND MainId = 'M9' AND PcTanim = 'PC-1'"));
+        Assert.Equal(1, Count("firma_kart", new { FirmaAdi = "YENI-PC" }));
+        Assert.Equal(1, Count("firma_detay", new { ProgramId = 701, VersiyonNo = "2.4" }));
+        Assert.Equal(1, Count("firma_pc", new { FirmaId = 1, ProgramId = 701, MainId = "M9", PcTanim = "PC-1" }));
     }
 
     [Theory]
@@ -81,7 +81,7 @@ public class RuleTests(ApiFixture api) : ApiTest(api)
 
         Assert.Equal("PC-3", yeni.GetProperty("pcTanim").GetString());
         Assert.Equal("Depo", adli.GetProperty("pcTanim").GetString());
-        Assert.Equal(1, Count("firma_pc", "MainId = 'M4' AND PcTanim = 'Depo'"));
+        Assert.Equal(1, Count("firma_pc", new { MainId = "M4", PcTanim = "Depo" }));
     }
 
     [Fact]
@@ -110,7 +110,7 @@ public class RuleTests(ApiFixture api) : ApiTest(api)
         Assert.Equal(1, Int(r, "pcId"));
         Assert.Equal("PC-1", r.GetProperty("pcTanim").GetString());
         Assert.Equal(1, Count("firma_pc"));
-        Assert.Equal(1, Count("firma_pc", "PcId = 1 AND PcAdi = 'KASA' AND VersiyonNo = '2.0'"));
+        Assert.Equal(1, Count("firma_pc", new { PcId = 1, PcAdi = "KASA", VersiyonNo = "2.0" }));
     }
 
     [Fact]
@@ -123,8 +123,7 @@ public class RuleTests(ApiFixture api) : ApiTest(api)
 
         Assert.Equal("IslemTamam", Kod(genel));
         Assert.Equal(1, Count("firma_mesaj",
-            "MesajId = @id AND FirmaId = 1 AND GenelMesajId = 1 AND MesajTarih = '2026-02-12 10:00' AND Konu = 'Duyuru' AND Okundu = 1",
-            new { id = Int(genel, "mesajId") }));
+            new { MesajId = Int(genel, "mesajId"), FirmaId = 1, GenelMesajId = 1, MesajTarih = "2026-02-12 10:00", Konu = "Duyuru", Okundu = 1 }));
         Assert.Equal("EksikVeri", Kod(diger));
         Assert.Equal(1, Count("firma_mesaj"));
     }
@@ -142,12 +141,12 @@ public class RuleTests(ApiFixture api) : ApiTest(api)
     public async Task FirmaKartDetay_keeps_a_consent_flag_left_out()
     {
         Firma(1);
-        Exec("UPDATE firma_kart SET OnayCerez = 1, OnayKVKK = 1 WHERE FirmaId = 1");
+        Exec("UPDATE firma_kart SET OnayCerez = @Onay, OnayKVKK = @Onay", new { Onay = 1 });
 
         var r = await Post("FirmaKartDetay", new { FirmaId = 1, FirmaAdi = "Yeni Ad", OnayKVKK = 0 });
 
         Assert.Equal("IslemTamam", Kod(r));
-        Assert.Equal(1, Count("firma_kart", "FirmaId = 1 AND FirmaAdi = 'Yeni Ad' AND OnayCerez = 1 AND OnayKVKK = 0"));
+        Assert.Equal(1, Count("firma_kart", new { FirmaId = 1, FirmaAdi = "Yeni Ad", OnayCerez = 1, OnayKVKK = 0 }));
     }
 
     [Theory]
@@ -164,9 +163,9 @@ public class RuleTests(ApiFixture api) : ApiTest(api)
         var r = await Post("FirmaTasi", new { EskiFirmaId = 1 });
 
         Assert.True(r.GetProperty("state").GetBoolean());
-        Assert.Equal(1 + hizliSatis, Count("firma_detay", "FirmaId = 1 AND SatisDurum = 3"));
-        Assert.Equal(hizliSatis, Count("firma_detay", "FirmaId = 1 AND ProgramId = 701"));
-        Assert.Equal(tarihli ? 0 : 1, Count("firma_detay", "FirmaId = 1 AND TarihInstall IS NULL"));
+        Assert.Equal(1 + hizliSatis, Count("firma_detay", new { FirmaId = 1, SatisDurum = 3 }));
+        Assert.Equal(hizliSatis, Count("firma_detay", new { FirmaId = 1, ProgramId = 701 }));
+        Assert.Equal(tarihli ? 0 : 1, Count("firma_detay", new { FirmaId = 1, TarihInstall = (string?)null }));
     }
 
     [Theory]
