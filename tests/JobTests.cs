@@ -97,6 +97,7 @@ public class JobTests(ApiFixture api) : ApiTest(api)
         Insert("firma_mesaj", new { FirmaId = 1, ProgramId = 701, Okundu = 0 });
         Insert("firma_mesaj", new { FirmaId = 1, ProgramId = 701, Okundu = 1 });
         Insert("genel_mesaj", new { ProgramId = 701 });
+        Insert("genel_mesaj", new { ProgramId = 702 });
 
         var r = await Post("FirmaMesajKontrol", new { FirmaId = 1, ProgramId = 701 });
 

@@ -49,6 +49,7 @@ namespace SistemKontrol.Core.API.Repositories
 										                            WHERE FirmaId = @FirmaId
 										                            AND GenelMesajId > 0
 									                            )
+		                            AND ( ProgramId = @ProgramId OR @ProgramId = 0 )
 	                            ) AS toplam"; 
             using (MySqlConnection con = Helpers.CreateConnectionStatic())
             using (MySqlCommand Cmd = new MySqlCommand(SQL, con))

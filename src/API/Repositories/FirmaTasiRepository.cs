@@ -147,7 +147,7 @@ public static class FirmaTasiRepository
 
     /// <summary>
     /// Both inserts share one transaction on the new database; the link back to the old row runs on
-    /// a different connection after commit, so the two sides are not atomic.
+    /// a different connection before the commit, so a failed link rolls the new rows back.
     /// </summary>
     private static void EskiFirmaTasi(FirmaTasiResult result, EskiFirmaKart eskiFirmaKart)
     {
@@ -244,11 +244,6 @@ public static class FirmaTasiRepository
                     cmd.ExecuteNonQuery();
                 }
 
-                // Committed before marking the old row; if the update below fails, the new card
-                // exists while the old row still has YeniFirmaId 0, and a retry would create a
-                // duplicate.
-                tr.Commit();
-
                 // Eski firmaya yeni Id'yi işaretle (ayrı bağlantı)
                 using var conn2 = Helpers.ExConnectionStatic();
                 conn2.Open();
@@ -260,6 +255,8 @@ public static class FirmaTasiRepository
                 MySqlParameters.Prm(risCmd, "@YeniFirmaId", result.YeniFirmaId);
                 MySqlParameters.Prm(risCmd, "@FirmaId", eskiFirmaKart.FirmaId);
                 risCmd.ExecuteNonQuery();
+
+                tr.Commit();
             }
             else
             {
@@ -270,8 +267,7 @@ public static class FirmaTasiRepository
         }
         catch (Exception ex)
         {
-            // Rollback is attempted on every failure, including one raised after Commit, where it
-            // can throw; its message is then overwritten by the line below.
+            // A failing Rollback's message is overwritten by the line below.
             try { tr.Rollback(); }
             catch (Exception exr) { ErrSonuc(result, "FirmaTasiHata", "Rollback esnasında hata oluştu : " + exr.Message); }
 
