@@ -1,7 +1,3 @@
-using System.Data.Common;
-using MySql.Data.MySqlClient;
-using SistemKontrol.Core.API.Requests;
-
 namespace SistemKontrol.Core.API.Repositories;
 
 /// <summary>

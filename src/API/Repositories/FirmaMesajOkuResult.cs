@@ -1,6 +1,3 @@
-using MySql.Data.MySqlClient;
-using SistemKontrol.Core.API.Requests;
-
 namespace SistemKontrol.Core.API.Repositories
 {
     public class FirmaMesajOkuResult

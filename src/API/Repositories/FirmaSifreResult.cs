@@ -1,5 +1,3 @@
-using MySql.Data.MySqlClient;
-
 namespace SistemKontrol.Core.API.Repositories;
 
 
