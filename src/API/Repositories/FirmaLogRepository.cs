@@ -43,7 +43,6 @@ namespace SistemKontrol.Core.API.Repositories
             {
                 Helpers.ToolHatalogInsert("", "firma_kart", "", Err.Message, "Log Firma Ekle");
                 ErrSonuc(result, "HataliIslem", "Firma Kontrol işleminde Hata Oluştu! HATA : " + Err.Message);
-                return;
             }
         }
 
@@ -86,7 +85,6 @@ namespace SistemKontrol.Core.API.Repositories
             {
                 Helpers.ToolHatalogInsert("", "firma_pc", "", Err.Message, "Log Pc Kontrol");
                 ErrSonuc(result, "HataliIslem", "PC Kontrolü esnasında hata oluştu! HATA : " + Err.Message);
-                return;
             }
         }
 
@@ -141,7 +139,6 @@ namespace SistemKontrol.Core.API.Repositories
             {
                 Helpers.ToolHatalogInsert("" ,"firma_kart/firma_detay","", Err.Message, "Log Detay Kontrol");
                 ErrSonuc(result, "HataliIslem", "Firma Detay bilgilieri okunurken hata oluştu! HATA : " + Err.Message);
-                return;
             }
         }
 
@@ -183,7 +180,6 @@ namespace SistemKontrol.Core.API.Repositories
             catch (Exception Err)
             {
                 Helpers.ToolHatalogInsert("","firma_mesaj/genel_mesaj","", Err.Message, "Log Mesaj Sayi");
-                return;
             }
         }
 
@@ -218,7 +214,6 @@ namespace SistemKontrol.Core.API.Repositories
             catch (Exception Err)
             {
                 Helpers.ToolHatalogInsert("", "firma_detay", "", Err.Message, "Log Detay Genel Update");
-                return;
             }
         }
 
@@ -279,7 +274,6 @@ namespace SistemKontrol.Core.API.Repositories
             {
                 Helpers.ToolHatalogInsert("" ,"firma_log","", Err.Message, "Log Kayit Ekle");
                 ErrSonuc(result, "LogKayitHata", "Log Kaydı Yapılamadı! HATA : " + Err.Message);
-                return;
             }
         }
         

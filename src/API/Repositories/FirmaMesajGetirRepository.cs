@@ -105,7 +105,7 @@ namespace SistemKontrol.Core.API.Repositories
             }
             catch (Exception Err)
             {
-                Helpers.ToolHatalogInsert("FirmaMesajRepository", "firma_mesaj", SQL ?? "", Err.Message, "GetMesajList");
+                Helpers.ToolHatalogInsert("FirmaMesajRepository", "firma_mesaj", SQL, Err.Message, "GetMesajList");
                 ErrSonuc(result, "HataliIslem", "Firma Gelen Mesajlar Okunurken Hata Oluştu! HATA : " + Err.Message);
             }
         }

@@ -79,7 +79,7 @@ namespace SistemKontrol.Core.API.Repositories
                 }
                 catch (Exception Err)
                 {
-                    Helpers.ToolHatalogInsert("FirmaMesajKontrolRepository", "firma_mesaj/genel_mesaj", SQL ?? "", Err.Message, "GetMesajSayi");
+                    Helpers.ToolHatalogInsert("FirmaMesajKontrolRepository", "firma_mesaj/genel_mesaj", SQL, Err.Message, "GetMesajSayi");
                     ErrSonuc(result, "HataliIslem", "Firma Mesaj Sayısı Okunurken Hata Oluştu! HATA : " + Err.Message);
                 }
             }
