@@ -8,7 +8,7 @@ using SistemKontrol.Core.Config;
 namespace SistemKontrol.Core.API;
 public class Helpers
 {
-    //Web.config (IIS) or Go appsettings / Generic Host fallback
+    //Web.config (IIS) or appsettings.json / Generic Host fallback
     private static readonly string ConnectionString = ConfigHelper.GetConnectionString("Takip_ConnectionString");
     private static readonly string ExConnectionString = ConfigHelper.GetConnectionString("Exx_ConnectionString");
 

@@ -247,14 +247,14 @@ public static class FirmaTasiRepository
                 // Eski firmaya yeni Id'yi işaretle (ayrı bağlantı)
                 using var conn2 = Helpers.ExConnectionStatic();
                 conn2.Open();
-                using var risCmd = new MySqlCommand();
-                risCmd.Connection  = conn2;
-                risCmd.CommandText = @"UPDATE firmalar SET
+                using var cmdEskiFirma = new MySqlCommand();
+                cmdEskiFirma.Connection  = conn2;
+                cmdEskiFirma.CommandText = @"UPDATE firmalar SET
                                             YeniFirmaId = @YeniFirmaId
                                         WHERE FirmaId = @FirmaId ";
-                MySqlParameters.Prm(risCmd, "@YeniFirmaId", result.YeniFirmaId);
-                MySqlParameters.Prm(risCmd, "@FirmaId", eskiFirmaKart.FirmaId);
-                risCmd.ExecuteNonQuery();
+                MySqlParameters.Prm(cmdEskiFirma, "@YeniFirmaId", result.YeniFirmaId);
+                MySqlParameters.Prm(cmdEskiFirma, "@FirmaId", eskiFirmaKart.FirmaId);
+                cmdEskiFirma.ExecuteNonQuery();
 
                 tr.Commit();
             }
