@@ -23,8 +23,8 @@ public static class ModemIpClientResolver
         // Handles bracketed IPv6 with port and IPv4 with port, returning only the address.
         if (IPEndPoint.TryParse(s, out var ep))
             return StringTrim.Tr(ep.Address.ToString());
-        if (IPAddress.TryParse(s, out var ip2))
-            return StringTrim.Tr(ip2.ToString());
+        if (IPAddress.TryParse(s, out var ip))
+            return StringTrim.Tr(ip.ToString());
         // IPv4:port biçimi
         var colon = s.LastIndexOf(':');
         if (colon > 0 && s.IndexOf(':') == colon && s.Contains('.', StringComparison.Ordinal))
@@ -33,8 +33,8 @@ public static class ModemIpClientResolver
             var portPart = s[(colon + 1)..];
             if (int.TryParse(portPart, NumberStyles.None, CultureInfo.InvariantCulture, out var p)
                 && p is > 0 and <= 65535
-                && IPAddress.TryParse(hostPart, out var p4))
-                return StringTrim.Tr(p4.ToString());
+                && IPAddress.TryParse(hostPart, out var ipv4))
+                return StringTrim.Tr(ipv4.ToString());
         }
         // Anything not parseable as an address gives an empty string rather than the raw text.
         return string.Empty;
